@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using Quatemex.DependencyInjection.Abstractions;
+using System.Reflection;
+using SimpleInjector;
+
+namespace Quatemex.DependencyInjection.SimpleInjector
+{
+    public static class SimpleInjectorExtensions
+    {
+        public static void RegisterTypes<T>(this Container container, Assembly[] assemblies)
+        {
+            var types = container.GetTypesToRegister(typeof(T), assemblies);
+
+            foreach (var type in types)
+            {
+                // Pairs each type with the interface whose full name ends in the type's name, e.g.
+                // OrderService with IOrderService. SingleOrDefault throws if more than one
+                // interface matches.
+                var interfaceType = type.GetInterfaces().SingleOrDefault(x => x.FullName.EndsWith(type.Name));
+
+                if (interfaceType == null)
+                {
+                    // Stops registration at the first type without a match, so later types stay
+                    // unregistered.
+                    throw new Exception($"No matching interface for type {type.Name} found.");
+                }
+
+                container.Register(interfaceType, type);
+            }
+        }
+
+        public static void RegisterTypes(this Container container, Type openGenericType, Assembly[] assemblies)
+        {
+            // Includes open generic definitions so that open generic implementations are
+            // registered as well.
+            var types = container.GetTypesToRegister(openGenericType, assemblies, new TypesToRegisterOptions
+            {
+                IncludeGenericTypeDefinitions = true,
+            });
+
+            foreach (var type in types)
+            {
+                var interfaceType = type.GetInterfaces().SingleOrDefault(x => x.FullName.EndsWith(type.Name));
+
+                if (interfaceType == null)
+                {
+                    throw new Exception($"No matching interface for type {type.Name} found.");
+                }
+
+                container.Register(interfaceType, type);
+            }
+        }
+    }
+}
