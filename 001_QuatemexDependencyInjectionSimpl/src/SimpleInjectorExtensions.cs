@@ -41,14 +41,17 @@ namespace Quatemex.DependencyInjection.SimpleInjector
 
             foreach (var type in types)
             {
-                var interfaceType = type.GetInterfaces().SingleOrDefault(x => x.FullName.EndsWith(type.Name));
+                // Matches on the name, as an interface built on a generic definition's own type
+                // parameters, e.g. IStore<T> of Store<T>, has no full name.
+                var interfaceType = type.GetInterfaces().SingleOrDefault(x => x.Name.EndsWith(type.Name));
 
                 if (interfaceType == null)
                 {
                     throw new Exception($"No matching interface for type {type.Name} found.");
                 }
 
-                container.Register(interfaceType, type);
+                // Simple Injector registers an open generic implementation under the open interface.
+                container.Register(type.IsGenericTypeDefinition ? interfaceType.GetGenericTypeDefinition() : interfaceType, type);
             }
         }
     }

@@ -14,6 +14,9 @@ namespace Quatemex.DependencyInjection.SimpleInjector.Tests
     public interface IOrphanMarker { }
     public class Orphan : IOrphanMarker { }
 
+    public interface IStore<T> { }
+    public class Store<T> : IStore<T> { }
+
     public class SimpleInjectorTests
     {
         [Fact]
@@ -54,6 +57,15 @@ namespace Quatemex.DependencyInjection.SimpleInjector.Tests
 
             var exception = Assert.Throws<Exception>(() => container.RegisterTypes<IOrphanMarker>(new[] { typeof(Orphan).Assembly }));
             Assert.Equal("No matching interface for type Orphan found.", exception.Message);
+        }
+
+        [Fact]
+        public void RegisterTypes_RegistersOpenGenericTypeUnderOpenInterface()
+        {
+            var container = new Container();
+            container.RegisterTypes(typeof(IStore<>), new[] { typeof(Store<>).Assembly });
+
+            Assert.IsType<Store<string>>(container.GetInstance<IStore<string>>());
         }
     }
 }
