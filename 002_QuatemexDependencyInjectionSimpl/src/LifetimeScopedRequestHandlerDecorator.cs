@@ -26,7 +26,7 @@ namespace Quatemex.DependencyInjection.SimpleInjector.MediatR
         {
             // The scope is disposed once the awaited handler finishes, including when it throws;
             // the exception then propagates and no value is returned.
-            using (ThreadScopedLifestyle.BeginScope(_container))
+            using (AsyncScopedLifestyle.BeginScope(_container))
             {
                 // The decoratee is resolved only after the scope is open, so its scoped
                 // dependencies belong to this scope and a new instance is built per request.
@@ -56,7 +56,7 @@ namespace Quatemex.DependencyInjection.SimpleInjector.MediatR
 
         public async Task<TResponse> Handle(TRequest request, CancellationToken token)
         {
-            using (ThreadScopedLifestyle.BeginScope(_container))
+            using (AsyncScopedLifestyle.BeginScope(_container))
             {
                 // Awaiting inside the using keeps the scope open until the response is produced.
                 return await _decorateeFactory()

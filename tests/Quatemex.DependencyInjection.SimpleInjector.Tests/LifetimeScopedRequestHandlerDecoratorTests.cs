@@ -23,12 +23,16 @@ namespace Quatemex.DependencyInjection.SimpleInjector.Tests
 
     public class EchoHandler : IRequestHandler<Echo, Tracker>
     {
-        private readonly Tracker _tracker;
+        private readonly Container _container;
 
-        public EchoHandler(Tracker tracker) => _tracker = tracker;
+        public EchoHandler(Container container) => _container = container;
 
-        public Task<Tracker> Handle(Echo request, CancellationToken token) =>
-            request.Fail ? throw new InvalidOperationException("failed") : Task.FromResult(_tracker);
+        public async Task<Tracker> Handle(Echo request, CancellationToken token)
+        {
+            // Resumes on another thread, as after real asynchronous work.
+            await Task.Delay(10).ConfigureAwait(false);
+            return request.Fail ? throw new InvalidOperationException("failed") : _container.GetInstance<Tracker>();
+        }
     }
 
     public class Ping : IRequest
@@ -38,14 +42,15 @@ namespace Quatemex.DependencyInjection.SimpleInjector.Tests
 
     public class PingHandler : IRequestHandler<Ping>
     {
-        private readonly Tracker _tracker;
+        private readonly Container _container;
 
-        public PingHandler(Tracker tracker) => _tracker = tracker;
+        public PingHandler(Container container) => _container = container;
 
-        public Task<Unit> Handle(Ping request, CancellationToken token)
+        public async Task<Unit> Handle(Ping request, CancellationToken token)
         {
-            request.Tracker = _tracker;
-            return Unit.Task;
+            await Task.Delay(10).ConfigureAwait(false);
+            request.Tracker = _container.GetInstance<Tracker>();
+            return Unit.Value;
         }
     }
 
@@ -54,7 +59,7 @@ namespace Quatemex.DependencyInjection.SimpleInjector.Tests
         private static Container CreateContainer()
         {
             var container = new Container();
-            container.Options.DefaultScopedLifestyle = new ThreadScopedLifestyle();
+            container.Options.DefaultScopedLifestyle = new AsyncScopedLifestyle();
             container.Register<Tracker>(Lifestyle.Scoped);
             return container;
         }
