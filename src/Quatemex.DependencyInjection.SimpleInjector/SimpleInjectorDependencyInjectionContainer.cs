@@ -5,6 +5,10 @@ using SimpleInjector;
 
 namespace Quatemex.DependencyInjection.SimpleInjector
 {
+    /// <summary>
+    /// Adapts a Simple Injector container to the application's container interface; the wrapped
+    /// container is used as given.
+    /// </summary>
     public class SimpleInjectorDependencyInjectionContainer : IDependencyInjectionContainer
     {
         private readonly Container _container;
@@ -14,10 +18,6 @@ namespace Quatemex.DependencyInjection.SimpleInjector
             _container = container;
         }
 
-        /// <summary>
-        /// Adapts a Simple Injector container to the application's container interface; the wrapped
-        /// container is used as given.
-        /// </summary>
         public T Resolve<T>()
         {
             return (T) _container.GetInstance(typeof(T));
